@@ -17,7 +17,25 @@ namespace WindowsPhoneToolbox
         private readonly WindowsPhoneControl _windowsPhone;
         private bool _enableEffects;
         private readonly DTE2 _dte;
-        
+        /// <summary>
+        /// Held in a field: an EnvDTE event object that nothing references can be collected, and
+        /// its handlers then stop firing.
+        /// </summary>
+        private readonly WindowEvents _windowEvents;
+
+        /// <summary>
+        /// Hosts a new WindowsPhoneControl as the content and listens for IDE window activation.
+        /// </summary>
+        public WindowPhoneToolWindow() : base(null)
+        {
+            Caption = Resources.ToolWindowTitle;
+            _windowsPhone = new WindowsPhoneControl();
+            Content = _windowsPhone;
+            _dte = (DTE2)Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(Microsoft.VisualStudio.Shell.Interop.SDTE));
+            _windowEvents = _dte.Events.WindowEvents[null];
+            _windowEvents.WindowActivated += WindowEventsWindowActivated;
+        }
+
         /// <summary>
         /// Activation handler for IDE windows. It matches on the caption, so any other window with
         /// the same caption would also pass focus to the content.

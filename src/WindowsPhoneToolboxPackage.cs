@@ -49,7 +49,7 @@ namespace WindowsPhoneToolbox {
         #region Event Handler View
 
         int IVsShellPropertyEvents.OnShellPropertyChange(int propid, object var) {
-            if(propid == (int)__VSSPROPID.VSSPROPID_VisualEffectsAllowed) {
+            if(propid == (int)__VSSPROPID4.VSSPROPID_VisualEffectsAllowed) {
                 _visualEffectsAllowed = (int)var;
                 _toolWindow.EffectsEnabled = (_visualEffectsAllowed != 0);
             }
@@ -217,7 +217,7 @@ namespace WindowsPhoneToolbox {
 
                 // The final text stays visible for half a second before the building view is
                 // hidden. This blocks the calling thread for that time.
-                Thread.Sleep(500);
+                System.Threading.Thread.Sleep(500);
                 _toolWindow.ShowBuilding(false);
             }
             return VSConstants.S_OK;
@@ -326,7 +326,7 @@ namespace WindowsPhoneToolbox {
             // Add our command handlers for menu (commands must exist in the .vsct file)
             var mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
             if(null != mcs) {
-                CommandID toolwndCommandID = new CommandID(GuidList.GuidWindowsPhoneToolboxCmdSet, (int)PkgCmdIDList.cmdWindowsPhoneToolbox);
+                CommandID toolwndCommandID = new CommandID(GuidList.GuidWindowsPhoneToolboxCmdSet, (int)PkgCmdIdList.CmdidWindowPhoneToolbox);
                 MenuCommand menuToolWin = new MenuCommand(ShowToolWindow, toolwndCommandID);
                 mcs.AddCommand(menuToolWin);
             }
@@ -336,7 +336,7 @@ namespace WindowsPhoneToolbox {
                 object val;
                 // Keeps the default of 0 (effects off) if the property cannot be read. Later
                 // changes arrive through OnShellPropertyChange.
-                if(ErrorHandler.Succeeded(_vsShell.GetProperty((int)__VSSPROPID.VSSPROPID_VisualEffectsAllowed, out val))) {
+                if(ErrorHandler.Succeeded(_vsShell.GetProperty((int)__VSSPROPID4.VSSPROPID_VisualEffectsAllowed, out val))) {
                     _visualEffectsAllowed = (int)val;
                 }
                 _vsShell.AdviseShellPropertyChanges(this, out _shellPropertyChangesCookie);

@@ -504,7 +504,7 @@ namespace WindowsPhoneToolbox.Controls {
 			var errs = string.Empty;
 			_xmlManifestOrig = string.Empty;
 			// Load Manifest
-			var selec = (TextSelection) docEdit.Selection;
+			var selec = (EnvDTE.TextSelection) docEdit.Selection;
 			selec.SelectAll();
 			_xmlManifestOrig = selec.Text;
 			// The manifest document is closed after its text is copied. Saving has to find or
@@ -1075,7 +1075,7 @@ namespace WindowsPhoneToolbox.Controls {
 					XmlWriter xmlWriter = XmlWriter.Create(strBuilder, docWriterSettings);
 					xmlDoc.WriteContentTo(xmlWriter);
 					xmlWriter.Flush();
-					var selec = (TextSelection) docEdit.Selection;
+					var selec = (EnvDTE.TextSelection) docEdit.Selection;
 					selec.SelectAll();
 					// Replaces the whole editor buffer, so the change goes through the editor
 					// before Save writes it to disk.

@@ -354,7 +354,7 @@ namespace WindowsPhoneToolbox.Controls
                 }
                 catch (Exception err)
                 {
-                    MessageBox.Show("Show/Resfreh Error : " + err.Message, Resources.TitleWindows);
+                    MessageBox.Show("Show/Resfreh Error : " + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
                 }
 
                 // Installed apps open expanded. The core and settings lists start collapsed.
@@ -460,7 +460,7 @@ namespace WindowsPhoneToolbox.Controls
             // inside the OR adds nothing beyond that.
             if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
             {
-                MessageBox.Show( Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show( WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -471,7 +471,7 @@ namespace WindowsPhoneToolbox.Controls
                     // The current status text is saved in Tag. Every background handler restores
                     // it with Tag.ToString(), so Tag must be set before anything is queued.
                     CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                    CelPhoneMsg.Text = Resources.WaitLaunch;
+                    CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitLaunch;
                     // Background priority lets the new status text render before the blocking
                     // launch call runs.
                     Dispatcher.BeginInvoke(DispatcherPriority.Background, new EventAppHandle(this.LaunchApp), action);
@@ -479,7 +479,7 @@ namespace WindowsPhoneToolbox.Controls
 
                 case AppPhoneAction.Explorer:
                     CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                    CelPhoneMsg.Text = Resources.WaitReadFiles;
+                    CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitReadFiles;
                     ShowPanelExplorer();       
                     // A fresh event is built with only the Guid, because UpdateIsoFilesControl
                     // reads nothing else from it.
@@ -489,7 +489,7 @@ namespace WindowsPhoneToolbox.Controls
 
                 case AppPhoneAction.Uninstall:
 
-                    var resulQ = MessageBox.Show(string.Format(Resources.QUinstall, action.Name), Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    var resulQ = MessageBox.Show(string.Format(WindowsPhoneToolbox.Resources.QUinstall, action.Name), WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
                     if (resulQ == MessageBoxResult.Yes)
                     {
@@ -497,11 +497,11 @@ namespace WindowsPhoneToolbox.Controls
                         // device may have dropped while the dialog was open.
                         if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                         {
-                            MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                            MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                             return;
                         }
                         CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                        CelPhoneMsg.Text = Resources.WaitUinstall;
+                        CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitUinstall;
                         // The installed list is disabled until UninstallApp re-enables it, so no
                         // second action on it can start during the call.
                         PanelAppsInst.expAppIns.IsEnabled = false;
@@ -514,16 +514,16 @@ namespace WindowsPhoneToolbox.Controls
                     string data = string.Empty;
                     // InputBox fills data by ref. An empty alias is accepted here, unlike the
                     // folder and rename prompts.
-                    var result = InputBoxControl.InputBox(Resources.TitleWindows, Resources.NewAlias, ref data);
+                    var result = InputBoxControl.InputBox(WindowsPhoneToolbox.Resources.TitleWindows, WindowsPhoneToolbox.Resources.NewAlias, ref data);
                     if(result == System.Windows.Forms.DialogResult.OK)
                     {
                         if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                         {
-                            MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                            MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                             return;
                         }
                         CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                        CelPhoneMsg.Text = Resources.WaitAlias;
+                        CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitAlias;
                         PanelAppsInst.expAppIns.IsEnabled = false;
                         // The alias rides on the same event object into AliasApp.
                         action.Alias = data;
@@ -558,7 +558,7 @@ namespace WindowsPhoneToolbox.Controls
             catch (Exception err)
             {
                 // On an exception the cursor set to Wait above is not restored.
-                MessageBox.Show(Resources.LaunchError + err.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.LaunchError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
             // The explorer tree is re-enabled here, because the explorer Launch command disables
@@ -602,7 +602,7 @@ namespace WindowsPhoneToolbox.Controls
             }
             catch (Exception err)
             {
-                MessageBox.Show(Resources.AliasError + err.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.AliasError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
         }
@@ -629,7 +629,7 @@ namespace WindowsPhoneToolbox.Controls
             }
             catch (Exception err)
             {
-                MessageBox.Show(Resources.UninstallError + err.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.UninstallError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
             PanelExplorer.TreeView.IsEnabled = true;
@@ -644,7 +644,7 @@ namespace WindowsPhoneToolbox.Controls
         {
             if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                {
-                   MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                   MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                    return;
                }
 
@@ -659,12 +659,12 @@ namespace WindowsPhoneToolbox.Controls
             // NewDeploy reinstalls from scratch. UpdDeploy updates an installed app in place.
             if (arg.NewDeploy)
             {
-                CelPhoneMsg.Text = Resources.WaitDeploy;
+                CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDeploy;
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new UploadAppHandle(this.NewDeploy), arg);
             }
             else
             {
-                CelPhoneMsg.Text = Resources.WaitUpdate;
+                CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitUpdate;
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new UploadAppHandle(this.UpdDeploy), arg);
             }
         }
@@ -710,12 +710,12 @@ namespace WindowsPhoneToolbox.Controls
             catch (OutOfMemoryException exm)
             {
                 Cursor = cur;
-                MessageBox.Show(Resources.OutOfMemoryDevice + exm.Message);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.OutOfMemoryDevice + exm.Message);
             }
             catch (Exception err)
             {
                 Cursor = cur;
-                MessageBox.Show(Resources.UpdateError + err.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.UpdateError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
 
             // The cursor goes back to Wait for the list reload that follows, whether the update
@@ -772,12 +772,12 @@ namespace WindowsPhoneToolbox.Controls
             catch (OutOfMemoryException exm)
             {
                 Cursor = cur;
-                MessageBox.Show(Resources.OutOfMemoryDevice + exm.Message);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.OutOfMemoryDevice + exm.Message);
             }
             catch (Exception err)
             {
                 Cursor = cur;
-                MessageBox.Show(Resources.DeployError + err.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.DeployError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
 
             }
 
@@ -863,8 +863,8 @@ namespace WindowsPhoneToolbox.Controls
                     PanelExplorer.Application = item.Guid;
                 }
 
-                string msg = Resources.FolderCop + folders.ToString(CultureInfo.InvariantCulture) + "\n";
-                msg = msg + Resources.FileCop + files.ToString(CultureInfo.InvariantCulture) + "\n";
+                string msg = WindowsPhoneToolbox.Resources.FolderCop + folders.ToString(CultureInfo.InvariantCulture) + "\n";
+                msg = msg + WindowsPhoneToolbox.Resources.FileCop + files.ToString(CultureInfo.InvariantCulture) + "\n";
 
                 // The error lines are joined with a trailing newline each. An empty array gives an
                 // empty string, and then Explorer opens on the copied folder instead.
@@ -873,8 +873,8 @@ namespace WindowsPhoneToolbox.Controls
                 if (messageErros.Length != 0)
                 {
                     Cursor = cur;
-                    msg = msg + "\n" + Resources.Errors + "\n" + messageErros;
-                    MessageBox.Show(msg, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    msg = msg + "\n" + WindowsPhoneToolbox.Resources.Errors + "\n" + messageErros;
+                    MessageBox.Show(msg, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 else
                 {
@@ -888,7 +888,7 @@ namespace WindowsPhoneToolbox.Controls
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 PanelExplorer.Application = null;
                 PanelExplorer.Application = arg.Guid;
-                MessageBox.Show(Resources.ErrCopFolder + msgerror.Message, Resources.TitleWindows);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCopFolder + msgerror.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
 
             Cursor = cur;
@@ -941,13 +941,13 @@ namespace WindowsPhoneToolbox.Controls
                 }
 
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
-                string errors = Resources.FilesDel + errorcount.ToString(CultureInfo.InvariantCulture);
+                string errors = WindowsPhoneToolbox.Resources.FilesDel + errorcount.ToString(CultureInfo.InvariantCulture);
 
                 if (error.Length != 0)
                 {
                     Cursor = cur;
-                    errors = errors + Resources.Errors + "\n" + error;
-                    MessageBox.Show(errors, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    errors = errors + WindowsPhoneToolbox.Resources.Errors + "\n" + error;
+                    MessageBox.Show(errors, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
             catch (Exception err)
@@ -957,7 +957,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrDelFilesInFolder + err.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrDelFilesInFolder + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -996,14 +996,14 @@ namespace WindowsPhoneToolbox.Controls
                 }
 
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
-                string errors = Resources.FilesDel + errorcount.ToString(CultureInfo.InvariantCulture);
+                string errors = WindowsPhoneToolbox.Resources.FilesDel + errorcount.ToString(CultureInfo.InvariantCulture);
                 string messageErros = err.Aggregate(string.Empty, (current, s1) => current + (s1 + "\n"));
 
                 if (messageErros.Length != 0)
                 {
                     Cursor = cur;
-                    errors = errors + "\n" + Resources.Errors + "\n" + messageErros;
-                    MessageBox.Show(errors, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    errors = errors + "\n" + WindowsPhoneToolbox.Resources.Errors + "\n" + messageErros;
+                    MessageBox.Show(errors, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
             catch (Exception err)
@@ -1013,7 +1013,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrDelFilesSeleted + err.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrDelFilesSeleted + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1052,7 +1052,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrDelFolder + err.Message, Resources.TitleWindows , MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrDelFolder + err.Message, WindowsPhoneToolbox.Resources.TitleWindows , MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1097,13 +1097,13 @@ namespace WindowsPhoneToolbox.Controls
 
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
 
-                string errors = Resources.FileCop + errorcount.ToString(CultureInfo.InvariantCulture);
+                string errors = WindowsPhoneToolbox.Resources.FileCop + errorcount.ToString(CultureInfo.InvariantCulture);
 
                 if (error.Length != 0)
                 {
                     Cursor = cur;
-                    errors = errors + Resources.Errors + "\n" + error;
-                    MessageBox.Show(errors, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    errors = errors + WindowsPhoneToolbox.Resources.Errors + "\n" + error;
+                    MessageBox.Show(errors, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
             catch (Exception err)
@@ -1113,7 +1113,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrCopFiles + err.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCopFiles + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1142,7 +1142,7 @@ namespace WindowsPhoneToolbox.Controls
                 if (error.Length != 0)
                 {
                     Cursor = cur;
-                    MessageBox.Show(error, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show(error, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
             catch (Exception eof)
@@ -1152,7 +1152,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrCreateFolder + eof.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCreateFolder + eof.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1209,7 +1209,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrCopFiles + msgerror.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCopFiles + msgerror.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1249,7 +1249,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrDelFile + err.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrDelFile + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1290,7 +1290,7 @@ namespace WindowsPhoneToolbox.Controls
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(Resources.ErrRenFile + err.Message, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrRenFile + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1305,7 +1305,7 @@ namespace WindowsPhoneToolbox.Controls
         {
             if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
             {
-                MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -1319,7 +1319,7 @@ namespace WindowsPhoneToolbox.Controls
                     case "Launch":
                         PanelExplorer.TreeView.IsEnabled = false;
                         CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                        CelPhoneMsg.Text = Resources.WaitLaunch;
+                        CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitLaunch;
                         var launch = new AppPhoneEvent(AppPhoneAction.Launch, string.Empty, exp.Guid, string.Empty);
                         Dispatcher.BeginInvoke(DispatcherPriority.Background, new EventAppHandle(this.LaunchApp), launch);
                         break;
@@ -1327,7 +1327,7 @@ namespace WindowsPhoneToolbox.Controls
                     case "Refresh":
                         PanelExplorer.TreeView.IsEnabled = false;
                         CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                        CelPhoneMsg.Text = Resources.WaitReadFiles;
+                        CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitReadFiles;
                         // AppPhoneAction.None is enough here, since UpdateIsoFilesControl reads
                         // only the Guid.
                         var refesh = new AppPhoneEvent(AppPhoneAction.None, string.Empty, exp.Guid, string.Empty);
@@ -1337,17 +1337,17 @@ namespace WindowsPhoneToolbox.Controls
                     case "Remove":
                           // The uninstall question is formatted with an empty name, because this
                           // event carries no app title.
-                          var resulRemove = MessageBox.Show(string.Format(Resources.QUinstall, string.Empty), Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                          var resulRemove = MessageBox.Show(string.Format(WindowsPhoneToolbox.Resources.QUinstall, string.Empty), WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                           if (resulRemove == MessageBoxResult.Yes)
                           {
                               if((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitUinstall;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitUinstall;
                               PanelAppsInst.expAppIns.IsEnabled = false;
                               // The explorer is cleared and the apps panel shown before the
                               // uninstall is queued, so the freshly listed apps are then reloaded
@@ -1366,7 +1366,7 @@ namespace WindowsPhoneToolbox.Controls
                           // only selected entries are copied.
                           bool seletFiles = exp.Command == "CopyFilesSeleted";
 
-                          var folder = new System.Windows.Forms.FolderBrowserDialog { Description = Resources.DescFolderCopy };
+                          var folder = new System.Windows.Forms.FolderBrowserDialog { Description = WindowsPhoneToolbox.Resources.DescFolderCopy };
 
                           if (folder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                           {
@@ -1379,7 +1379,7 @@ namespace WindowsPhoneToolbox.Controls
                               // existing subfolder under the chosen folder.
                               if (folderRootDst.Root.FullName == folderRootDst.FullName)
                               {
-                                  MessageBox.Show(Resources.ErrRootDel, Resources.TitleWindows, MessageBoxButton.OK,
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ErrRootDel, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK,
                                                   MessageBoxImage.Warning);
                                   return;
                               }
@@ -1388,7 +1388,7 @@ namespace WindowsPhoneToolbox.Controls
                               // work is queued.
                               if (exp.IsoFileInfo.Files == null)
                               {
-                                  MessageBox.Show(Resources.FolderEmpty, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.FolderEmpty, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
                               string folderbind = Path.Combine(folderdst, ((TreeViewWithIcons)PanelExplorer.TreeView.Items[0]).HeaderText);
@@ -1397,9 +1397,9 @@ namespace WindowsPhoneToolbox.Controls
                               // Answering No cancels the whole copy.
                               if (Directory.Exists(folderbind))
                               {
-                                  var resuldel = MessageBox.Show(string.Format(Resources.QDelDir,
+                                  var resuldel = MessageBox.Show(string.Format(WindowsPhoneToolbox.Resources.QDelDir,
                                                                             ((TreeViewWithIcons)PanelExplorer.TreeView.Items[0]).
-                                                                                HeaderText), Resources.TitleWindows,
+                                                                                HeaderText), WindowsPhoneToolbox.Resources.TitleWindows,
                                                               MessageBoxButton.YesNo, MessageBoxImage.Question);
                                   if (resuldel == MessageBoxResult.No) return;
                               }
@@ -1407,7 +1407,7 @@ namespace WindowsPhoneToolbox.Controls
 
                             if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
@@ -1418,21 +1418,21 @@ namespace WindowsPhoneToolbox.Controls
                           if (PanelExplorer.ChkAppRun.IsChecked != null)
                                   if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                   {
-                                      var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                      var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                       if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
 
                                       // The connection is checked again after this dialog, because
                                       // the device may have dropped while it was open.
                                       if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                       {
-                                          MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                          MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                           return;
                                       }
                                   }
 
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitCopyFolder;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitCopyFolder;
 
                               // This list order must match the index reads at the top of CopyDir.
                               var args = new List<object> { exp, chklaunchAppCop, folderdst, seletFiles };
@@ -1441,12 +1441,12 @@ namespace WindowsPhoneToolbox.Controls
                           break;
 
                     case "DeleteFilesSeleted":
-                          var resulSeleted = MessageBox.Show(Resources.QDelSeleted, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                          var resulSeleted = MessageBox.Show(WindowsPhoneToolbox.Resources.QDelSeleted, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                           if (resulSeleted == MessageBoxResult.Yes)
                           {
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
@@ -1455,19 +1455,19 @@ namespace WindowsPhoneToolbox.Controls
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                 if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                 {
-                                    var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                    var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                     if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
 
                                     if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                     {
-                                        MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                        MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                         return;
                                     }
                                 }
 
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitDelFilesFolder;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFilesFolder;
                               // DeleteSeletcFiles reads index 0 as the event and index 1 as the
                               // terminate flag.
                               var args = new List<object> { exp, chklaunchAppCop };
@@ -1478,12 +1478,12 @@ namespace WindowsPhoneToolbox.Controls
                           break;
 
                     case "DeleteAll":
-                          var resultDelAll = MessageBox.Show(Resources.QDelAllFiles, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                          var resultDelAll = MessageBox.Show(WindowsPhoneToolbox.Resources.QDelAllFiles, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                           if (resultDelAll == MessageBoxResult.Yes)
                           {
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
@@ -1492,19 +1492,19 @@ namespace WindowsPhoneToolbox.Controls
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                   if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                   {
-                                      var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                      var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                       if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
 
                                       if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                       {
-                                          MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                          MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                           return;
                                       }
                                   }
 
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitDelFilesFolder;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFilesFolder;
                               var args = new List<object> { exp, chklaunchAppCop };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(DeleteAllFiles), (args.ToArray()));
                           }
@@ -1512,12 +1512,12 @@ namespace WindowsPhoneToolbox.Controls
                           break;
 
                     case "Delete":
-                          var resulDelFolder = MessageBox.Show(Resources.QDelFolder, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                          var resulDelFolder = MessageBox.Show(WindowsPhoneToolbox.Resources.QDelFolder, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                           if (resulDelFolder == MessageBoxResult.Yes)
                           {
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
@@ -1526,18 +1526,18 @@ namespace WindowsPhoneToolbox.Controls
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                   if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                   {
-                                      var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                      var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                       if (resul == MessageBoxResult.Yes) chklaunchAppDel = true;
 
                                       if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                       {
-                                          MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                          MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                           return;
                                       }
                                   }
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitDelFolder;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFolder;
                               var args = new List<object> { exp, chklaunchAppDel };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(DeleteDir), (args.ToArray()));
                           }
@@ -1546,7 +1546,7 @@ namespace WindowsPhoneToolbox.Controls
                     case "AddFiles":
 
                           bool? retval;
-                          var dialog = new OpenFileDialog { Multiselect = true, Title = Resources.SeletFilesAdd };
+                          var dialog = new OpenFileDialog { Multiselect = true, Title = WindowsPhoneToolbox.Resources.SeletFilesAdd };
                           retval = dialog.ShowDialog();
 
                           // A cancelled or closed dialog returns null or false, and the command
@@ -1555,12 +1555,12 @@ namespace WindowsPhoneToolbox.Controls
 
                           if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                           {
-                              MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                              MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                               return;
                           }
 
                           CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                          CelPhoneMsg.Text = Resources.WaitAddFile;
+                          CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitAddFile;
 
                           PanelExplorer.TreeView.IsEnabled = false;
                           // FileNames holds full local paths, which is what AddFiles passes on to
@@ -1573,23 +1573,23 @@ namespace WindowsPhoneToolbox.Controls
                     case "CreateFolder":
 
                           string data = string.Empty;
-                          var result = InputBoxControl.InputBox(Resources.TitleWindows, Resources.FolderName, ref data);
+                          var result = InputBoxControl.InputBox(WindowsPhoneToolbox.Resources.TitleWindows, WindowsPhoneToolbox.Resources.FolderName, ref data);
                           if (result == System.Windows.Forms.DialogResult.OK)
                           {
                               // An empty folder name is rejected here, so CreateFolder never sees
                               // one.
                               if (string.IsNullOrEmpty(data))
                               {
-                                  MessageBox.Show(Resources.FoderNameEmpty, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.FoderNameEmpty, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                                   return;
                               }
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitCreateFolder;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitCreateFolder;
                               PanelExplorer.TreeView.IsEnabled = false;
                               var args1 = new List<object> { exp, data };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(CreateFolder), (args1.ToArray()));
@@ -1600,7 +1600,7 @@ namespace WindowsPhoneToolbox.Controls
                 switch (exp.Command)
                 {
                     case "Copy":
-                          var folder = new System.Windows.Forms.FolderBrowserDialog { Description = Resources.DescFolderCopy };
+                          var folder = new System.Windows.Forms.FolderBrowserDialog { Description = WindowsPhoneToolbox.Resources.DescFolderCopy };
 
                           if (folder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                           {
@@ -1611,16 +1611,16 @@ namespace WindowsPhoneToolbox.Controls
 
                               if (Directory.Exists(folderbind))
                               {
-                                  var resuldel = MessageBox.Show(string.Format(Resources.QDelDir,
+                                  var resuldel = MessageBox.Show(string.Format(WindowsPhoneToolbox.Resources.QDelDir,
                                                                             ((TreeViewWithIcons)PanelExplorer.TreeView.Items[0]).
-                                                                                HeaderText), Resources.TitleWindows,
+                                                                                HeaderText), WindowsPhoneToolbox.Resources.TitleWindows,
                                                               MessageBoxButton.YesNo, MessageBoxImage.Question);
                                   if (resuldel == MessageBoxResult.No) return;
                               }
 
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
@@ -1629,17 +1629,17 @@ namespace WindowsPhoneToolbox.Controls
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                   if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                   {
-                                      var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                      var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                       if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
 
                                       if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                       {
-                                          MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                          MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                           return;
                                       }
                                   }
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitCopFile;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitCopFile;
                               PanelExplorer.TreeView.IsEnabled = false;
                               var args = new List<object> { exp, chklaunchAppCop, folderdst };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(CopyFile), (args.ToArray()));
@@ -1655,18 +1655,18 @@ namespace WindowsPhoneToolbox.Controls
                           if (PanelExplorer.ChkAppRun.IsChecked != null)
                               if (PanelExplorer.ChkAppRun.IsChecked.Value)
                               {
-                                  var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                  var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                   if (resul == MessageBoxResult.Yes) chklaunchAppDel = true;
 
                                   if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                   {
-                                      MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                      MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                       return;
                                   }
                               }
 
                           CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                          CelPhoneMsg.Text = Resources.WaitDelFile;
+                          CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFile;
                           PanelExplorer.TreeView.IsEnabled = false;
                           var args1 = new List<object> { exp, chklaunchAppDel };
                           Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(DeleteFile), (args1.ToArray()));
@@ -1681,33 +1681,33 @@ namespace WindowsPhoneToolbox.Controls
                           if (PanelExplorer.ChkAppRun.IsChecked != null)
                               if (PanelExplorer.ChkAppRun.IsChecked.Value)
                               {
-                                  var resul = MessageBox.Show(Resources.CloseInstance, Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                  var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
                                   if (resul == MessageBoxResult.Yes) chklaunchAppRen = true;
 
                                   if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                   {
-                                      MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                      MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                       return;
                                   }
                               }
 
                           string newnameFile = string.Empty;
-                          var resultren = InputBoxControl.InputBox(Resources.TitleWindows, Resources.NewName, ref newnameFile);
+                          var resultren = InputBoxControl.InputBox(WindowsPhoneToolbox.Resources.TitleWindows, WindowsPhoneToolbox.Resources.NewName, ref newnameFile);
                           if (resultren == System.Windows.Forms.DialogResult.OK)
                           {
                               if (string.IsNullOrEmpty(newnameFile))
                               {
-                                  MessageBox.Show(Resources.NewNameEmpty, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.NewNameEmpty, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                                   return;
                               }
                               if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                               {
-                                  MessageBox.Show(Resources.ConnectionLost, Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                  MessageBox.Show(WindowsPhoneToolbox.Resources.ConnectionLost, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Warning);
                                   return;
                               }
 
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
-                              CelPhoneMsg.Text = Resources.WaitRenameFile;
+                              CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitRenameFile;
                               PanelExplorer.TreeView.IsEnabled = false;
                               var args = new List<object> { exp, chklaunchAppRen, newnameFile };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(RenameFile), (args.ToArray()));

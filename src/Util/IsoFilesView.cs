@@ -64,6 +64,14 @@ namespace WindowsPhoneToolbox.Util
         public bool IsDiretory { get; set; }
 
         /// <summary>
+        /// Gets a value indicating whether is file: an entry that is neither the root nor a folder.
+        /// </summary>
+        public bool IsFile
+        {
+            get { return !IsRoot && !IsDiretory; }
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether is system.
         /// </summary>
         public bool IsSystem { get; set; }

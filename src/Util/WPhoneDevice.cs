@@ -554,8 +554,8 @@ namespace WindowsPhoneToolbox.Util
             // Renaming is done as download to a temp file, upload under the new name, then delete
             // the old one; a failure part way can leave both or neither on the device.
             var temppath = Path.GetTempPath() + "\\" + newfile;
-            // Replaces every occurrence of the old name in the path, not only the last segment.
-            var csbtarget = target.Replace(isofileinfo.Name, newfile);
+            // Only the last segment of the path, the file's name, is replaced.
+            var csbtarget = target.Substring(0, target.LastIndexOf('\\') + 1) + newfile;
             isofile.ReceiveFile(target, temppath, true);
             isofile.SendFile(temppath, csbtarget, true);
             isofile.DeleteFile(target);
@@ -667,20 +667,16 @@ namespace WindowsPhoneToolbox.Util
             var subdirectoryname = isofileinfo.FullName.Replace(rootFolder, "");
             if (!string.IsNullOrEmpty(Filename))
             {
-                // Removes the file name from the path so only folders remain; an empty name keeps
-                // the whole path.
-                subdirectoryname = subdirectoryname.Replace(Filename, "");
+                // Removes the file name at the end of the path so only folders remain; an empty
+                // name keeps the whole path.
+                subdirectoryname = subdirectoryname.Substring(0, subdirectoryname.Length - Filename.Length);
             }
             var listfolders = subdirectoryname.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             var root = new DirectoryInfo(rootTarget);
             foreach (var folder in listfolders)
             {
-                // A folder that already exists is not entered, so later parts are created under
-                // the previous level instead.
-                if (!Directory.Exists(Path.Combine(root.FullName, folder)))
-                {
-                    root = root.CreateSubdirectory(folder);
-                }
+                // A folder that already exists is entered as it is.
+                root = root.CreateSubdirectory(folder);
             }
 
             return root;
