@@ -187,6 +187,8 @@ namespace WindowsPhoneToolbox.Controls
         public AppEmulatorControl()
         {
             InitializeComponent();
+            // Each row of the list is an AppPhoneControl; its actions bubble up to the list.
+            LstAppInst.AddHandler(AppPhoneControl.ActionEvent, new RoutedEventHandler(AppPhoneControlActionCommand));
             DataContext = this;
             if (IsInDesignModeStatic)
             {

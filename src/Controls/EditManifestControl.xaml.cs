@@ -73,8 +73,10 @@ namespace WindowsPhoneToolbox.Controls {
 		private string _xmlManifestOrig;
 		/// <summary>
 		/// Every control currently marked invalid. Saving is refused while this list has any entry.
+		/// Created with the instance, because InitializeComponent already runs the Checked handler
+		/// of opt16pixel, which reads it.
 		/// </summary>
-		readonly List<AdorneLst> _adorneErroControls;
+		readonly List<AdorneLst> _adorneErroControls = new List<AdorneLst>();
 
 		public bool HasSolution {
 			// True once the solution has at least one project. The main grid binds IsEnabled to
@@ -118,8 +120,10 @@ namespace WindowsPhoneToolbox.Controls {
 		private void SolutionEventsProjectRenamed(Project project, string oldName) {
 			if (!_isVisible) { return; }
 			int seletedIndex = CboProjects.SelectedIndex;
+			int renamedIndex = -1;
 			if (seletedIndex >= 0
 			    && _pathPrjectsName[seletedIndex] == oldName) {
+				renamedIndex = seletedIndex;
 				// The guard is off while the item is replaced and reselected, so the open edit is
 				// kept and nothing is reloaded.
 				_executechangeIndex = false;
@@ -131,6 +135,7 @@ namespace WindowsPhoneToolbox.Controls {
 			else {
 				for (int idx = 0; idx < CboProjects.Items.Count; idx++) {
 					if (_pathPrjectsName[idx] == oldName) {
+						renamedIndex = idx;
 						_executechangeIndex = false;
 						CboProjects.Items[idx] = project.Name;
 						_executechangeIndex = true;
@@ -139,12 +144,14 @@ namespace WindowsPhoneToolbox.Controls {
 					}
 				}
 			}
+			// A project that is not listed has no manifest path to move.
+			if (renamedIndex < 0) { return; }
 			// Find index new project name
 			Dictionary<string, string>.KeyCollection keyColl = _sourceProjects.Keys;
 			var nameKey = string.Empty;
 			int index = 0;
 			foreach (string key in keyColl) {
-				if (index == seletedIndex) {
+				if (index == renamedIndex) {
 					nameKey = key;
 					break;
 				}
@@ -221,7 +228,6 @@ namespace WindowsPhoneToolbox.Controls {
 			// SolutionEvents is held in a field. EnvDTE event objects that are not referenced can
 			// be collected, and their handlers then stop firing.
 			_solutionEvents = _dte.Events.SolutionEvents;
-			_adorneErroControls = new List<AdorneLst>();
 			_solutionEvents.Opened += SolutionEventsOpened;
 			_solutionEvents.ProjectRemoved += SolutionEventsProjectRemoved;
 			_solutionEvents.ProjectRenamed += SolutionEventsProjectRenamed;
@@ -519,6 +525,13 @@ namespace WindowsPhoneToolbox.Controls {
 			XPathNavigator navigator = document.CreateNavigator();
 			XPathNavigator node = navigator.SelectSingleNode("//App");
 			if (node == null) { throw new Exception(WindowsPhoneToolbox.Resources.ErrNodeAppNotFound); }
+			// The boxes below are only ever ticked and the last version parts only set when
+			// present, so what a previously loaded project left there is cleared first.
+			foreach (CheckBox chkcap in StackCapabilities.Children.OfType<CheckBox>()) {
+				chkcap.IsChecked = false;
+			}
+			VerRev.Text = string.Empty;
+			VerBuild.Text = string.Empty;
 
 			// Show data in controls
 

@@ -58,9 +58,10 @@ namespace WindowsPhoneToolbox.Controls
         /// </param>
         public void ShowTimer(int seconds)
         {
-            // Restarts the countdown, and the panel hides after the given number of ticks. Since
-            // the count is compared with >= after incrementing, 0 and 1 both hide on the first
-            // tick. This does not make the panel visible.
+            // Shows the panel and restarts the countdown, and the panel hides after the given
+            // number of ticks. Since the count is compared with >= after incrementing, 0 and 1
+            // both hide on the first tick.
+            Visibility = Visibility.Visible;
             this._count = 0;
             this._maxCount = seconds;
             this._timer.Start();
