@@ -171,9 +171,12 @@ namespace WindowsPhoneToolbox {
             _projectNameStartup = string.Empty;
             IVsHierarchy pprojectHierarchy;
             _sbm.get_StartupProject(out pprojectHierarchy);
-            IVsAggregatableProject project2 = (IVsAggregatableProject)pprojectHierarchy;
-            string pbstrProjectTypeGuids;
-            project2.GetAggregateProjectTypeGuids(out pbstrProjectTypeGuids);
+            // With no startup project, or one that is not aggregatable, the list stays empty.
+            IVsAggregatableProject project2 = pprojectHierarchy as IVsAggregatableProject;
+            string pbstrProjectTypeGuids = string.Empty;
+            if(project2 != null) {
+                project2.GetAggregateProjectTypeGuids(out pbstrProjectTypeGuids);
+            }
             // The startup project counts as a phone app only if its aggregate type GUID list
             // contains one of the two phone project type GUIDs.
             if(pbstrProjectTypeGuids.Contains(GuidList.guidWindowsPhoneDesign) || pbstrProjectTypeGuids.Contains(GuidList.guidWindowsPhoneDesignNonSilverlightStr)) {

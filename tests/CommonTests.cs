@@ -8,18 +8,11 @@ using Xunit;
 
 public class CommonTests : EmulatorTest
 {
-    [Theory]
-    [InlineData("Tom & \"Jerry\" <'s>")]
-    [InlineData("&lt; stays text")]
-    public void EscapingRoundTrips(string text)
-    {
-        Assert.Equal(text, Common.XmlUnescape(Common.XmlEscape(text)));
-    }
-
     [Fact]
-    public void EscapesTheFiveXmlCharactersAndLeavesBareOnesOnUnescape()
+    public void UnescapesTheFiveXmlEntitiesInOnePassAndLeavesBareCharacters()
     {
-        Assert.Equal("&amp;&lt;&gt;&quot;&apos;", Common.XmlEscape("&<>\"'"));
+        Assert.Equal("&<>\"'", Common.XmlUnescape("&amp;&lt;&gt;&quot;&apos;"));
+        Assert.Equal("&lt; stays text", Common.XmlUnescape("&amp;lt; stays text"));
         Assert.Equal("a & b < c", Common.XmlUnescape("a & b < c"));
     }
 

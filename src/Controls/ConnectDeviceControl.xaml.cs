@@ -162,7 +162,8 @@ namespace WindowsPhoneToolbox.Controls {
             var targetDevice = (string)args[0];
 
             // Any current connection is dropped first so the named device can take its place.
-            if (WPhoneDevice.IsConnected) {
+            var dropped = WPhoneDevice.IsConnected;
+            if (dropped) {
                 WPhoneDevice.Disconnect();
                 IsConnected = false;
             }
@@ -196,11 +197,17 @@ namespace WindowsPhoneToolbox.Controls {
             }
 
             // The outcome comes from WPhoneDevice.IsConnected, not from the loop. UiDisconnected
-            // clears MsgErro, so the error text has to be written after it.
+            // clears MsgErro, so the error text has to be written after it. A connection dropped
+            // above is then reported as a disconnect.
             if (WPhoneDevice.IsConnected == false) {
                 UiDisconnected();
                 this.MsgErro.Text = erro;
                 this.MsgErro.Visibility = Visibility.Visible;
+                if (dropped) {
+                    ConnectPhoneEvent ev = new ConnectPhoneEvent(false) { RoutedEvent = ActionEvent };
+                    // Launches the event
+                    RaiseEvent(ev);
+                }
             }
             else {
                 this.CboDevices.SelectedItem = WPhoneDevice.CurrentDevice;

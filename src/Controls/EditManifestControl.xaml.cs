@@ -43,9 +43,8 @@ namespace WindowsPhoneToolbox.Controls {
 		private readonly DTE2 _dte;
 
 		/// <summary>
-		/// Project name mapped to its manifest path. Keys are added in the same order as the
-		/// CboProjects items and the _pathPrjectsName entries, and code below looks keys up by
-		/// combo position.
+		/// Project name mapped to its manifest path. Each key is also the text of its CboProjects
+		/// item; a dictionary keeps no order, so keys are found by that text, not by position.
 		/// </summary>
 		private Dictionary<string, string> _sourceProjects;
 		private bool _refreshAfterEndEdit;
@@ -121,9 +120,11 @@ namespace WindowsPhoneToolbox.Controls {
 			if (!_isVisible) { return; }
 			int seletedIndex = CboProjects.SelectedIndex;
 			int renamedIndex = -1;
+			var nameKey = string.Empty;
 			if (seletedIndex >= 0
 			    && _pathPrjectsName[seletedIndex] == oldName) {
 				renamedIndex = seletedIndex;
+				nameKey = (string) CboProjects.Items[seletedIndex];
 				// The guard is off while the item is replaced and reselected, so the open edit is
 				// kept and nothing is reloaded.
 				_executechangeIndex = false;
@@ -136,6 +137,7 @@ namespace WindowsPhoneToolbox.Controls {
 				for (int idx = 0; idx < CboProjects.Items.Count; idx++) {
 					if (_pathPrjectsName[idx] == oldName) {
 						renamedIndex = idx;
+						nameKey = (string) CboProjects.Items[idx];
 						_executechangeIndex = false;
 						CboProjects.Items[idx] = project.Name;
 						_executechangeIndex = true;
@@ -146,17 +148,6 @@ namespace WindowsPhoneToolbox.Controls {
 			}
 			// A project that is not listed has no manifest path to move.
 			if (renamedIndex < 0) { return; }
-			// Find index new project name
-			Dictionary<string, string>.KeyCollection keyColl = _sourceProjects.Keys;
-			var nameKey = string.Empty;
-			int index = 0;
-			foreach (string key in keyColl) {
-				if (index == renamedIndex) {
-					nameKey = key;
-					break;
-				}
-				index++;
-			}
 			// The manifest path moves to the new project name unchanged.
 			string pathManifest = _sourceProjects[nameKey];
 			_sourceProjects.Remove(nameKey);
@@ -195,30 +186,21 @@ namespace WindowsPhoneToolbox.Controls {
 			NotifyPropertyChanged("HasSolution");
 			NotifyPropertyChanged("MenuEfect");
 			if (!_isVisible) { return; }
-			// When the removed project is the one being edited, the form is cleared and nothing
-			// else is done.
+			// When the removed project is the one being edited, the form is cleared first; the
+			// project then leaves the lists like any other.
 			int seletedIndex = CboProjects.SelectedIndex;
 			if (seletedIndex >= 0
 			    && (string) CboProjects.Items[seletedIndex] == project.Name) {
 				ClearEdit();
-				return;
 			}
-			// The position of the matching key is also its index in _pathPrjectsName and in the
-			// combo items.
-			Dictionary<string, string>.KeyCollection keyColl = _sourceProjects.Keys;
-			int index = 0;
-			foreach (string key in keyColl) {
-				if (key != project.Name) {
-					index++;
-					continue;
-				}
-				_sourceProjects.Remove(key);
-				_pathPrjectsName.RemoveAt(index);
-				_executechangeIndex = false;
-				CboProjects.Items.RemoveAt(index);
-				_executechangeIndex = true;
-				break;
-			}
+			// The position of the project's combo item is also its index in _pathPrjectsName.
+			int index = CboProjects.Items.IndexOf(project.Name);
+			if (index < 0) { return; }
+			_sourceProjects.Remove(project.Name);
+			_pathPrjectsName.RemoveAt(index);
+			_executechangeIndex = false;
+			CboProjects.Items.RemoveAt(index);
+			_executechangeIndex = true;
 		}
 
 		public EditManifestControl() {
@@ -401,31 +383,43 @@ namespace WindowsPhoneToolbox.Controls {
 				ClearEdit();
 				return;
 			}
-			_seletedProject = Common.FindProjectByName(_dte, (string) CboProjects.SelectedItem);
-			// Find in file in editor
-			Documents docs = _dte.Documents;
-			IEnumerator enumdocs = docs.GetEnumerator();
 			Document docEdit = null;
-			while (enumdocs.MoveNext()) {
-				var doc = (Document) enumdocs.Current;
-				if (doc.FullName != _sourceProjects[(string) CboProjects.SelectedItem]) { continue; }
-				docEdit = doc;
-				break;
-			}
-
-			if (docEdit == null) {
-				IEnumerator enumitens = _seletedProject.ProjectItems.GetEnumerator();
-				while (enumitens.MoveNext()) {
-					ProjectItem item = Common.GetManifestWp((ProjectItem) enumitens.Current);
-					if (item == null) { continue; }
-					item.Open();
-					docEdit = item.Document;
+			// A project or manifest that can't be found or opened is reported like a manifest
+			// that can't be read, and the form is cleared.
+			try {
+				_seletedProject = Common.FindProjectByName(_dte, (string) CboProjects.SelectedItem);
+				// Find in file in editor
+				Documents docs = _dte.Documents;
+				IEnumerator enumdocs = docs.GetEnumerator();
+				while (enumdocs.MoveNext()) {
+					var doc = (Document) enumdocs.Current;
+					if (doc.FullName != _sourceProjects[(string) CboProjects.SelectedItem]) { continue; }
+					docEdit = doc;
 					break;
 				}
-			}
 
-			if (docEdit == null) {
-				throw new Exception(WindowsPhoneToolbox.Resources.ManifNotFound);
+				if (docEdit == null) {
+					IEnumerator enumitens = _seletedProject.ProjectItems.GetEnumerator();
+					while (enumitens.MoveNext()) {
+						ProjectItem item = Common.GetManifestWp((ProjectItem) enumitens.Current);
+						if (item == null) { continue; }
+						item.Open();
+						docEdit = item.Document;
+						break;
+					}
+				}
+
+				if (docEdit == null) {
+					throw new Exception(WindowsPhoneToolbox.Resources.ManifNotFound);
+				}
+			}
+			catch (Exception ex) {
+				ClearEdit();
+				_errsFromManifest = ex.ToString();
+				BntErro.Visibility = Visibility.Visible;
+				MessageBox.Show(WindowsPhoneToolbox.Resources.ErrReadindManifFile,
+					WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
 			}
 			// Unsaved editor changes are saved first, because the form is filled from the buffer
 			// and then closes it. Declining the save cancels the selection.
@@ -821,9 +815,10 @@ namespace WindowsPhoneToolbox.Controls {
 				var xmlDoc = new XmlDocument();
 				xmlDoc.XmlResolver = null;
 				xmlDoc.LoadXml(_xmlManifestOrig);
-				// Update node attributes.
+				// Update node attributes. Values are set as plain text: XmlDocument escapes them
+				// when it writes.
 				XmlNode edit = xmlDoc.GetElementsByTagName("App")[0];
-				edit.Attributes["Title"].Value = Common.XmlEscape(TxtTitle.Text.Trim());
+				edit.Attributes["Title"].Value = TxtTitle.Text.Trim();
 				// Revision and build are appended only when present. For example, 1, 0, 3 and an
 				// empty build give "1.0.3".
 				string strversion = VerMaior.Text.Trim() + "." + VerMenor.Text.Trim();
@@ -834,9 +829,9 @@ namespace WindowsPhoneToolbox.Controls {
 					}
 				}
 				edit.Attributes["Version"].Value = strversion;
-				edit.Attributes["Author"].Value = Common.XmlEscape(TxtAuthor.Text.Trim());
-				edit.Attributes["Description"].Value = Common.XmlEscape(TxtDesc.Text.Trim());
-				edit.Attributes["Publisher"].Value = Common.XmlEscape(TxtPublisher.Text.Trim());
+				edit.Attributes["Author"].Value = TxtAuthor.Text.Trim();
+				edit.Attributes["Description"].Value = TxtDesc.Text.Trim();
+				edit.Attributes["Publisher"].Value = TxtPublisher.Text.Trim();
 				// Optional flags are written only when set: HubType as "1", the booleans as
 				// "true", and BitsPerPixel only as "32". When a flag is not set, its attribute is
 				// removed so the default applies.
@@ -888,7 +883,7 @@ namespace WindowsPhoneToolbox.Controls {
 
 				// Update Icon Path
 				edit = xmlDoc.GetElementsByTagName("IconPath")[0];
-				edit.InnerText = Common.XmlEscape(CboIconAppp.Text);
+				edit.InnerText = CboIconAppp.Text;
 
 				// Update Capabilities
 				edit = xmlDoc.GetElementsByTagName("Capabilities")[0];
@@ -1025,23 +1020,23 @@ namespace WindowsPhoneToolbox.Controls {
 
 				// Update DefaultTask
 				edit = xmlDoc.GetElementsByTagName("DefaultTask")[0];
-				edit.Attributes["NavigationPage"].Value = Common.XmlEscape(CboNavPage.Text);
+				edit.Attributes["NavigationPage"].Value = CboNavPage.Text;
 				// Update PrimaryToken
 				edit = xmlDoc.GetElementsByTagName("PrimaryToken")[0];
-				edit.Attributes["TokenID"].Value = Common.XmlEscape(TxtTokenID.Text.Trim());
+				edit.Attributes["TokenID"].Value = TxtTokenID.Text.Trim();
 
 				// Only the first TemplateType5 element is updated, and only its
 				// BackgroundImageURI, Count and Title children.
 				edit = xmlDoc.GetElementsByTagName("TemplateType5")[0];
 				foreach (XmlNode noAppTlType in edit.ChildNodes) {
 					if (noAppTlType.NodeType == XmlNodeType.Element && noAppTlType.Name == "BackgroundImageURI") {
-						noAppTlType.InnerText = Common.XmlEscape(CboIconBg.Text);
+						noAppTlType.InnerText = CboIconBg.Text;
 					}
 					else if (noAppTlType.NodeType == XmlNodeType.Element && noAppTlType.Name == "Count") {
 						noAppTlType.InnerText = TxtTileCount.Text.Trim();
 					}
 					else if (noAppTlType.NodeType == XmlNodeType.Element && noAppTlType.Name == "Title") {
-						noAppTlType.InnerText = Common.XmlEscape(TxtTileTitle.Text.Trim());
+						noAppTlType.InnerText = TxtTileTitle.Text.Trim();
 					}
 				}
 
@@ -1109,7 +1104,8 @@ namespace WindowsPhoneToolbox.Controls {
 			WaitReading.Visibility = Visibility.Hidden;
 			WaitReading.Text = WaitReading.Tag.ToString();
 			// After a successful save, the list is either reloaded or the selection is cleared,
-			// which in turn clears the form. After an error the form is kept as it was.
+			// which in turn clears the form. After an error the form is kept as it was, and Save
+			// is enabled again for another try.
 			if (!errsave) {
 				if (_refreshAfterEndEdit) {
 					_refreshAfterEndEdit = false;
@@ -1119,6 +1115,7 @@ namespace WindowsPhoneToolbox.Controls {
 					CboProjects.SelectedIndex = -1;
 				}
 			}
+			else { BntSave.IsEnabled = true; }
 			IsEnabled = true;
 		}
 
@@ -1252,10 +1249,11 @@ namespace WindowsPhoneToolbox.Controls {
 		}
 
 		/// <summary>
-		/// Always adds a new entry, even when the control is already marked. ShowInfoManifest can
-		/// therefore mark ExpMore or ExpTile more than once.
+		/// Adds an entry only when the control is not marked yet. ShowInfoManifest can mark ExpMore,
+		/// ExpTile or ExpCap for several faults, and one removal must then unmark it.
 		/// </summary>
 		private void AdorneErroUiElement(Control control) {
+			if (ExistAdorneErr(control)) { return; }
 			var itemLst = new AdorneLst {
 				DefaultBrush = control.BorderBrush
 			};
@@ -1421,15 +1419,17 @@ namespace WindowsPhoneToolbox.Controls {
 
 		/// <summary>
 		/// Clearing the revision also clears the build, because a build is only written after a
-		/// revision.
+		/// revision. Both are optional, so a mark goes once the field is empty or all digits.
 		/// </summary>
 		private void VerRevTextChanged(object sender, TextChangedEventArgs e) {
 			VerRev.Text = VerRev.Text.Trim();
 			if (VerRev.Text.Length == 0) { VerBuild.Text = string.Empty; }
+			if (Common.AreAllValidNumericChars(VerRev.Text)) { RemoveAdorneErr(VerRev); }
 		}
 
 		private void VerBuildTextChanged(object sender, TextChangedEventArgs e) {
 			VerBuild.Text = VerBuild.Text.Trim();
+			if (Common.AreAllValidNumericChars(VerBuild.Text)) { RemoveAdorneErr(VerBuild); }
 			if (VerBuild.Text.Length > 0) {
 				if (VerRev.Text.Trim().Length == 0) {
 					VerRev.Text = "0";

@@ -546,9 +546,9 @@ namespace WindowsPhoneToolbox.Controls
         private void LaunchApp(AppPhoneEvent arg)
         {
 
+            Cursor cur = Cursor;
             try
             {
-                Cursor cur = Cursor;
                 Cursor = Cursors.Wait;
                 // Activate after Launch brings the device connection to the front.
                 WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid)).Launch();
@@ -557,7 +557,7 @@ namespace WindowsPhoneToolbox.Controls
             }
             catch (Exception err)
             {
-                // On an exception the cursor set to Wait above is not restored.
+                Cursor = cur;
                 MessageBox.Show(WindowsPhoneToolbox.Resources.LaunchError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
@@ -573,9 +573,9 @@ namespace WindowsPhoneToolbox.Controls
         private void AliasApp(AppPhoneEvent arg)
         {
 
+            var cur = Cursor;
             try
             {
-                var cur = Cursor;
                 Cursor = Cursors.Wait;
                 var apps = Util.WpIsolateSaveData.Current.WpApplication;
                 // When no record exists yet, one is created from the event's name, so an alias can
@@ -602,6 +602,9 @@ namespace WindowsPhoneToolbox.Controls
             }
             catch (Exception err)
             {
+                // The list disabled before this call is usable again, as after a success.
+                PanelAppsInst.expAppIns.IsEnabled = true;
+                Cursor = cur;
                 MessageBox.Show(WindowsPhoneToolbox.Resources.AliasError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
@@ -614,14 +617,14 @@ namespace WindowsPhoneToolbox.Controls
         private void UninstallApp(AppPhoneEvent arg)
         {
 
+            Cursor cur = Cursor;
             try
             {
-                Cursor cur = Cursor;
                 Cursor = Cursors.Wait;
                 WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid)).TerminateRunningInstances();
                 WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid)).Uninstall();
-                // The installed list is reloaded and re-enabled only on success. If this fails,
-                // the list stays disabled until another action enables it.
+                // The installed list is reloaded only on success; on a failure the catch only
+                // enables it again.
                 PanelAppsInst.RemoteApplications = Util.WPhoneDevice.ListApplicationsInstalled();
                 PanelAppsInst.expAppIns.IsEnabled = true;
                 PanelAppsInst.Expanded = true;
@@ -629,6 +632,8 @@ namespace WindowsPhoneToolbox.Controls
             }
             catch (Exception err)
             {
+                PanelAppsInst.expAppIns.IsEnabled = true;
+                Cursor = cur;
                 MessageBox.Show(WindowsPhoneToolbox.Resources.UninstallError + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
             }
             CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString(); 
