@@ -586,7 +586,7 @@ namespace WindowsPhoneToolbox.Controls {
 				}
 			}
 			VerMaior.Text = versions[0];
-			VerMenor.Text = versions[1];
+			VerMenor.Text = versions.Length >= 2 ? versions[1] : string.Empty;
 			if (versions.Length >= 3) { VerRev.Text = versions[2]; }
 			if (versions.Length == 4) { VerBuild.Text = versions[3]; }
 			//Optionals attributes Has DEFAULT values.

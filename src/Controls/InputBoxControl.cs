@@ -63,8 +63,10 @@ namespace WindowsPhoneToolbox.Controls
             form.CancelButton = buttonCancel;
 
             DialogResult dialogResult = form.ShowDialog();
-            // Read after the dialog closes, whatever button closed it.
+            // Read after the dialog closes, whatever button closed it. A form shown with
+            // ShowDialog is not disposed when it closes, so it is disposed here.
             value = textBox.Text;
+            form.Dispose();
 
             return dialogResult;
         }

@@ -309,7 +309,10 @@ namespace WindowsPhoneToolbox.Controls
                         ShowPanelApps();
                     }
                 }
-                catch { }
+                catch (Exception err)
+                {
+                    MessageBox.Show(WindowsPhoneToolbox.Resources.ErrReadindManifFile + " " + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
+                }
             }
 
         }
@@ -340,12 +343,11 @@ namespace WindowsPhoneToolbox.Controls
                 ShowPanelManifestEdit(false);
                 ShowPanelWelcome(false);
 
+                // The previous cursor is restored when all three lists load, and in the catch
+                // before the message is shown.
+                Cursor cur = Cursor;
                 try
                 {
-                    // The previous cursor is restored only when all three lists load. On an
-                    // exception, the catch shows the message and the cursor set here stays as it
-                    // is.
-                    Cursor cur = Cursor;
                     Cursor = Cursors.Wait;
                     PanelAppsInst.RemoteApplications = Util.WPhoneDevice.ListApplicationsInstalled();
                     PanelAppsCore.RemoteApplications = Util.WPhoneDevice.ListApplicationsCore();
@@ -354,6 +356,7 @@ namespace WindowsPhoneToolbox.Controls
                 }
                 catch (Exception err)
                 {
+                    Cursor = cur;
                     MessageBox.Show("Show/Resfreh Error : " + err.Message, WindowsPhoneToolbox.Resources.TitleWindows);
                 }
 

@@ -316,7 +316,11 @@ namespace WindowsPhoneToolbox.Util
                     SystemInfo = null;
                 }
             }
-            // With a null device this returns the previous connection state unchanged.
+            else
+            {
+                // With a null device nothing is connected, so false is returned.
+                IsConnected = false;
+            }
             return IsConnected;
         }
 
@@ -493,12 +497,18 @@ namespace WindowsPhoneToolbox.Util
             {
                 return Resources.FileExist;
             }
-            // The local read-only flag is cleared for the transfer and then restored; if SendFile
-            // throws it stays cleared.
+            // The local read-only flag is cleared for the transfer and then restored, also when
+            // SendFile throws.
             var readonly0 = dinfofile.IsReadOnly;
             dinfofile.IsReadOnly = false;
-            isofile.SendFile(newfile, target, overwrite);
-            dinfofile.IsReadOnly = readonly0;
+            try
+            {
+                isofile.SendFile(newfile, target, overwrite);
+            }
+            finally
+            {
+                dinfofile.IsReadOnly = readonly0;
+            }
             return string.Empty;
         }
 
