@@ -11,7 +11,7 @@ namespace WindowsPhoneToolbox
     /// <summary>
     /// This class implements the tool window
     /// </summary>
-    [Guid("5438a6b4-4fab-4a32-8e22-7cf82f65e556")]
+    [Guid(GuidList.GuidToolWindowPersistanceString)]
     public class WindowPhoneToolWindow : ToolWindowPane
     {
         private readonly WindowsPhoneControl _windowsPhone;

@@ -666,46 +666,46 @@ namespace WindowsPhoneToolbox.Controls {
 				while (child.MoveNext()) {
 					var cap = child.Current.GetAttribute("Name", string.Empty);
 					switch (cap) {
-						case "ID_CAP_APPOINTMENTS":
+						case Util.Constants.IdCapAppointments:
 							ChkAppointments.IsChecked = true;
 							break;
-						case "ID_CAP_CONTACTS":
+						case Util.Constants.IdCapContacts:
 							ChkContacts.IsChecked = true;
 							break;
-						case "ID_CAP_GAMERSERVICES":
+						case Util.Constants.IdCapGamerservices:
 							ChkGamerSrv.IsChecked = true;
 							break;
-						case "ID_CAP_IDENTITY_DEVICE":
+						case Util.Constants.IdCapIdentityDevice:
 							ChkIdentDevive.IsChecked = true;
 							break;
-						case "ID_CAP_IDENTITY_USER":
+						case Util.Constants.IdCapIdentityUser:
 							ChkIdentUser.IsChecked = true;
 							break;
-						case "ID_CAP_ISV_CAMERA":
+						case Util.Constants.IdCapIsvCamera:
 							ChkCamera.IsChecked = true;
 							break;
-						case "ID_CAP_LOCATION":
+						case Util.Constants.IdCapLocation:
 							ChkLocation.IsChecked = true;
 							break;
-						case "ID_CAP_MEDIALIB":
+						case Util.Constants.IdCapMedialib:
 							ChkMediaLib.IsChecked = true;
 							break;
-						case "ID_CAP_MICROPHONE":
+						case Util.Constants.IdCapMicrophone:
 							ChkMicrophone.IsChecked = true;
 							break;
-						case "ID_CAP_NETWORKING":
+						case Util.Constants.IdCapNetworking:
 							ChkNetworking.IsChecked = true;
 							break;
-						case "ID_CAP_PHONEDIALER":
+						case Util.Constants.IdCapPhonedialer:
 							ChkPhoneDialer.IsChecked = true;
 							break;
-						case "ID_CAP_PUSH_NOTIFICATION":
+						case Util.Constants.IdCapPushNotification:
 							ChkPushNotif.IsChecked = true;
 							break;
-						case "ID_CAP_SENSORS":
+						case Util.Constants.IdCapSensors:
 							ChkSensor.IsChecked = true;
 							break;
-						case "ID_CAP_WEBBROWSERCOMPONENT":
+						case Util.Constants.IdCapWebbrowsercomponent:
 							ChkWebBrowser.IsChecked = true;
 							break;
 						default:
@@ -895,7 +895,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkGamerSrv.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_GAMERSERVICES";
+						graatt.Value = Util.Constants.IdCapGamerservices;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -904,7 +904,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkIdentDevive.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_IDENTITY_DEVICE";
+						graatt.Value = Util.Constants.IdCapIdentityDevice;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -913,7 +913,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkIdentUser.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_IDENTITY_USER";
+						graatt.Value = Util.Constants.IdCapIdentityUser;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -922,7 +922,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkLocation.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_LOCATION";
+						graatt.Value = Util.Constants.IdCapLocation;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -931,7 +931,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkMediaLib.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_MEDIALIB";
+						graatt.Value = Util.Constants.IdCapMedialib;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -940,7 +940,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkMicrophone.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_MICROPHONE";
+						graatt.Value = Util.Constants.IdCapMicrophone;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -949,7 +949,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkNetworking.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_NETWORKING";
+						graatt.Value = Util.Constants.IdCapNetworking;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -958,7 +958,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkPhoneDialer.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_PHONEDIALER";
+						graatt.Value = Util.Constants.IdCapPhonedialer;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -967,7 +967,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkPushNotif.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_PUSH_NOTIFICATION";
+						graatt.Value = Util.Constants.IdCapPushNotification;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -976,7 +976,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkSensor.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_SENSORS";
+						graatt.Value = Util.Constants.IdCapSensors;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -985,7 +985,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkWebBrowser.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_WEBBROWSERCOMPONENT";
+						graatt.Value = Util.Constants.IdCapWebbrowsercomponent;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -994,7 +994,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkCamera.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_ISV_CAMERA";
+						graatt.Value = Util.Constants.IdCapIsvCamera;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -1003,7 +1003,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkContacts.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_CONTACTS";
+						graatt.Value = Util.Constants.IdCapContacts;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}
@@ -1012,7 +1012,7 @@ namespace WindowsPhoneToolbox.Controls {
 					if (ChkAppointments.IsChecked.Value) {
 						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
 						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = "ID_CAP_APPOINTMENTS";
+						graatt.Value = Util.Constants.IdCapAppointments;
 						graven.Attributes.Append(graatt);
 						edit.AppendChild(graven);
 					}

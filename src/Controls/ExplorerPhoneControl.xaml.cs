@@ -100,7 +100,7 @@ namespace WindowsPhoneToolbox.Controls
             TreeViewWithIcons root = new TreeViewWithIcons
             {
                 HeaderText = productname,
-                Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/ApplicationIcon.jpg", UriKind.RelativeOrAbsolute)),
+                Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.ApplicationIcon, UriKind.RelativeOrAbsolute)),
                 IconHeight = 16,
                 IconWidth = 16,
                 Tag = _isoFiles.Id
@@ -230,7 +230,7 @@ namespace WindowsPhoneToolbox.Controls
             TreeViewWithIcons subRoot = new TreeViewWithIcons
             {
                 HeaderText = item.Name,
-                Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/" + item.Icon, UriKind.RelativeOrAbsolute)),
+                Icon = new BitmapImage(new Uri(Constants.RootResource + item.Icon, UriKind.RelativeOrAbsolute)),
                 IconHeight = 16,
                 IconWidth = 16,
                 Tag = item.Id
@@ -260,7 +260,7 @@ namespace WindowsPhoneToolbox.Controls
         {
             var item1 = (TreeViewWithIcons)sender;
             if (item1.Items.Count > 0)
-                item1.Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/FolderClose.ico", UriKind.RelativeOrAbsolute));
+                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
             e.Handled = true;
         }
 
@@ -268,9 +268,9 @@ namespace WindowsPhoneToolbox.Controls
         {
             var item1 = (TreeViewWithIcons)sender;
             if (item1.Items.Count > 0)
-                item1.Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/FolderOpen.ico", UriKind.RelativeOrAbsolute));
+                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderOpen, UriKind.RelativeOrAbsolute));
             else
-                item1.Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/FolderClose.ico", UriKind.RelativeOrAbsolute));
+                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
             e.Handled = true;
         }
 
@@ -283,7 +283,7 @@ namespace WindowsPhoneToolbox.Controls
             TreeViewWithIcons subRoot = new TreeViewWithIcons
             {
                 HeaderText = item.Name,
-                Icon = new BitmapImage(new Uri("/WindowsPhoneToolbox;component/Resources/" + item.Icon, UriKind.RelativeOrAbsolute)),
+                Icon = new BitmapImage(new Uri(Constants.RootResource + item.Icon, UriKind.RelativeOrAbsolute)),
                 IconHeight = 16,
                 IconWidth = 16,
                 Tag = item.Id
@@ -593,44 +593,44 @@ namespace WindowsPhoneToolbox.Controls
         /// </summary>
         static string GetIcon(IsoFilesView item)
         {
-            if (item.IsDiretory) return "FolderClose.ico";
+            if (item.IsDiretory) return Constants.FolderClose;
             var pI = item.Name.LastIndexOf(".", StringComparison.Ordinal);
             var ext = String.Empty;
             if (pI > 0) ext = item.Name.Substring(pI + 1);
             switch (ext.ToUpper())
             {
                 case "SDF":
-                    return "Ext_Sdf.ico";
+                    return Constants.ExtSdf;
                 case "BMP":
-                    return "Ext_bmp.ico";
+                    return Constants.ExtBmp;
                 case "DLL":
-                    return "Ext_dll.ico";
+                    return Constants.ExtDll;
                 case "DOC":
                 case "DOCX":
-                    return "Ext_doc.ico";
+                    return Constants.ExtDoc;
                 case "EXE":
-                    return "Ext_exe.ico";
+                    return Constants.ExtExe;
                 case "GIF":
-                    return "Ext_gif.ico";
+                    return Constants.ExtGif;
                 case "HTML":
                 case "HTM":
-                    return "Ext_html.ico";
+                    return Constants.ExtHtm;
                 case "JPG":
-                    return "Ext_jpg.ico";
+                    return Constants.ExtJpg;
                 case "PDF":
-                    return "Ext_pdf.ico";
+                    return Constants.ExtPdf;
                 case "PNG":
-                    return "Ext_png.ico";
+                    return Constants.ExtPng;
                 case "PPT":
                 case "PPTX":
-                    return "Ext_ppt.ico";
+                    return Constants.ExtPpt;
                 case "XLS":
                 case "XLSX":
-                    return "Ext_xls.ico";
+                    return Constants.ExtXls;
                 case "XML":
-                    return "Ext_xml.ico";
+                    return Constants.ExtXml;
                 default:
-                    return "file.ico";
+                    return Constants.FileDefault;
             }
         }
 
@@ -642,7 +642,7 @@ namespace WindowsPhoneToolbox.Controls
         void SaveSetting()
         {
             string folder = FolderData();
-            var file = Path.Combine(folder, "ExplorerSettings.xml");
+            var file = Path.Combine(folder, Constants.SettingsFileName);
             // FileMode.Create truncates, so the file always holds just the one serialized bool.
             using (FileStream stream = File.Open(file, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
             {
@@ -657,7 +657,7 @@ namespace WindowsPhoneToolbox.Controls
         void ReadSetting()
         {
             string folder = FolderData();
-            var file = Path.Combine(folder, "ExplorerSettings.xml");
+            var file = Path.Combine(folder, Constants.SettingsFileName);
             bool found = false;
             if (File.Exists(file))
             {
@@ -676,7 +676,7 @@ namespace WindowsPhoneToolbox.Controls
         /// </summary>
         static string FolderData()
         {
-            string folderpath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WindowsPhoneCommands.Settings");
+            string folderpath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Constants.SettingsFolder);
             if (!Directory.Exists(folderpath)) Directory.CreateDirectory(folderpath);
             return folderpath;
         }

@@ -80,7 +80,7 @@ namespace WindowsPhoneToolbox.Util
         /// </returns>
         private static WpIsolateSaveData Load()
         {
-            var fileName = Path.Combine(FolderData(), "WindowsPhoneCommands.xml");
+            var fileName = Path.Combine(FolderData(), Constants.IsolateFileName);
             var isolate = new WpIsolateSaveData();
 
             // When the file is missing, an empty store is returned.
@@ -102,7 +102,7 @@ namespace WindowsPhoneToolbox.Util
         internal static void Save()
         {
             // FileMode.Create overwrites the file with the whole of _current.
-            var fileName = Path.Combine(FolderData(), "WindowsPhoneCommands.xml");
+            var fileName = Path.Combine(FolderData(), Constants.IsolateFileName);
 
             using (var fs = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
             {

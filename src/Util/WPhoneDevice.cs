@@ -144,7 +144,7 @@ namespace WindowsPhoneToolbox.Util
         {
             var manager = new DatastoreManager(CultureInfo.CurrentCulture.LCID);
             // First throws InvalidOperationException when no platform carries this exact name.
-            var p = manager.GetPlatforms().First(p0 => p0.Name == "Windows Phone 7");
+            var p = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
             var dd = p.GetDevice(p.GetDefaultDeviceId());
 
             // The default device is taken out of the list and put back at the front, so index 0 is
@@ -161,7 +161,7 @@ namespace WindowsPhoneToolbox.Util
         public static Device DefaultDevice()
         {
             var manager = new DatastoreManager(CultureInfo.CurrentCulture.LCID);
-            var p = manager.GetPlatforms().First(p0 => p0.Name == "Windows Phone 7");
+            var p = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
             return p.GetDevice(p.GetDefaultDeviceId());
         }
 
@@ -373,7 +373,7 @@ namespace WindowsPhoneToolbox.Util
             // Device listings report full names under this prefix; it is stripped to get
             // store-relative paths, e.g. "{0}" = abc gives
             // "\Applications\Data\abc\Data\IsolatedStore\".
-            return string.Format(@"\Applications\Data\{0}\Data\IsolatedStore\", guidapp);
+            return string.Format(Constants.RootIsoTemplate, guidapp);
         }
 
         /// <summary>
