@@ -37,7 +37,7 @@ namespace WindowsPhoneToolbox.Controls
            "TitleExpand",
            typeof(string),
            typeof(AppEmulatorControl),
-           new PropertyMetadata((PropertyChangedCallback)null, TitleExpandPropertyChangedCallback));
+           new PropertyMetadata(null, TitleExpandPropertyChangedCallback));
 
         public string TitleExpand
         {

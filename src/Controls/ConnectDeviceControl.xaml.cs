@@ -413,13 +413,11 @@ namespace WindowsPhoneToolbox.Controls {
                     return null;
                 }
 
-                var menuEfect = new Microsoft.Expression.Media.Effects.BloomEffect {
+                return new Microsoft.Expression.Media.Effects.BloomEffect {
                     BloomSaturation = 0.01,
                     BaseIntensity = 0.16,
                     BloomIntensity = 0.45
                 };
-
-                return menuEfect;
             }
         }
 

@@ -80,7 +80,7 @@ namespace WindowsPhoneToolbox.Controls {
 		public bool HasSolution {
 			// True once the solution has at least one project. The main grid binds IsEnabled to
 			// this.
-			get { return ((EnvDTE._Solution) _dte.Solution).Projects.Count > 0; }
+			get { return _dte.Solution.Projects.Count > 0; }
 		}
 
 		/// <summary>
@@ -254,8 +254,7 @@ namespace WindowsPhoneToolbox.Controls {
 			BntErro.Visibility = Visibility.Hidden;
 			_errsFromManifest = string.Empty;
 			try {
-				IEnumerable<Project> projectsColl = ((EnvDTE._Solution) _dte.Solution).Projects.Cast<Project>()
-				                                                                      .Select(proj => proj);
+				IEnumerable<Project> projectsColl = _dte.Solution.Projects.Cast<Project>();
 				foreach (Project project in projectsColl) {
 					if (project.ProjectItems != null) {
 						foreach (ProjectItem item in project.ProjectItems) {
@@ -300,7 +299,6 @@ namespace WindowsPhoneToolbox.Controls {
 			TxtTokenID.IsEnabled = enabled;
 			ChkUpdTile.IsEnabled = enabled;
 			ChkUpdToken.IsEnabled = enabled;
-			ChkUpdTile.IsEnabled = enabled;
 			CboIconAppp.IsEnabled = enabled;
 			CboIconBg.IsEnabled = enabled;
 			CboNavPage.IsEnabled = enabled;
@@ -335,7 +333,6 @@ namespace WindowsPhoneToolbox.Controls {
 			TxtAuthor.Text = string.Empty;
 			TxtDesc.Text = string.Empty;
 			TxtPublisher.Text = string.Empty;
-			VerMaior.Text = string.Empty;
 			VerMaior.Text = string.Empty;
 			VerMenor.Text = string.Empty;
 			VerRev.Text = string.Empty;

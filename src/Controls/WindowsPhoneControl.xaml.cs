@@ -830,11 +830,9 @@ namespace WindowsPhoneToolbox.Controls
 
             try
             {
-                var item = arg;
-
                 if (chklaunchAppCop)
                 {
-                    RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(item.Guid));
+                    RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid));
                     app.TerminateRunningInstances();
                 }
                 int folders = 0;
@@ -857,7 +855,7 @@ namespace WindowsPhoneToolbox.Controls
 
                 // folders and files are filled by ref with the counts copied. The returned array
                 // holds one message per failure and is empty when all went well.
-                string[] err = WPhoneDevice.CopyIsoDir(item.Guid, item.IsoFileInfo, folderdst, refeshlist, ref folders,
+                string[] err = WPhoneDevice.CopyIsoDir(arg.Guid, arg.IsoFileInfo, folderdst, refeshlist, ref folders,
                                                        ref files);
 
                 PanelExplorer.TreeView.IsEnabled = true;
@@ -868,7 +866,7 @@ namespace WindowsPhoneToolbox.Controls
                 if (refeshlist)
                 {
                     PanelExplorer.Application = null;
-                    PanelExplorer.Application = item.Guid;
+                    PanelExplorer.Application = arg.Guid;
                 }
 
                 string msg = WindowsPhoneToolbox.Resources.FolderCop + folders.ToString(CultureInfo.InvariantCulture) + "\n";
@@ -876,7 +874,7 @@ namespace WindowsPhoneToolbox.Controls
 
                 // The error lines are joined with a trailing newline each. An empty array gives an
                 // empty string, and then Explorer opens on the copied folder instead.
-                string messageErros = err.Aggregate<string, string>(string.Empty, (current, s) => current + (s + "\n"));
+                string messageErros = err.Aggregate(string.Empty, (current, s) => current + (s + "\n"));
 
                 if (messageErros.Length != 0)
                 {
@@ -1181,11 +1179,9 @@ namespace WindowsPhoneToolbox.Controls
 
             try
             {
-                var item = arg;
-
                 if (chklaunchAppCop)
                 {
-                    RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(item.Guid));
+                    RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid));
                     app.TerminateRunningInstances();
                 }
 
@@ -1203,10 +1199,10 @@ namespace WindowsPhoneToolbox.Controls
 
                 // The single selected file is copied down. Explorer then opens on the target, and
                 // no error list is returned.
-                WPhoneDevice.CopyReceiveFile(item.Guid, item.IsoFileInfo, folderdst);
+                WPhoneDevice.CopyReceiveFile(arg.Guid, arg.IsoFileInfo, folderdst);
                 PanelExplorer.TreeView.IsEnabled = true;
                 PanelExplorer.Application = null;
-                PanelExplorer.Application = item.Guid;
+                PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Process.Start("explorer.exe", "\"" + folderdst + "\"");
             }

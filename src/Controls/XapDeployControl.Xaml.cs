@@ -66,7 +66,7 @@ namespace WindowsPhoneToolbox.Controls
             BntNewDeploy.IsEnabled = false;
             BntUpdDeploy.IsEnabled = false;
             BntCache.IsEnabled = true;
-            ((UIElement)fileUpload).IsEnabled = true;
+            fileUpload.IsEnabled = true;
 
             ProductIdxap.Text = string.Empty;
             Titlexap.Text = string.Empty;

@@ -88,7 +88,7 @@ namespace WindowsPhoneToolbox.Util
             {
                 using (var fs = File.Open(fileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    var xs = new XmlSerializer(new WpIsolateSaveData().GetType());
+                    var xs = new XmlSerializer(typeof(WpIsolateSaveData));
                     isolate = xs.Deserialize(fs) as WpIsolateSaveData;
                 }
             }
@@ -106,7 +106,7 @@ namespace WindowsPhoneToolbox.Util
 
             using (var fs = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
             {
-                var xs = new XmlSerializer(new WpIsolateSaveData().GetType());
+                var xs = new XmlSerializer(typeof(WpIsolateSaveData));
                 xs.Serialize(fs, _current);
             }
         }
