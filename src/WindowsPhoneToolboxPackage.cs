@@ -172,10 +172,10 @@ namespace WindowsPhoneToolbox {
             IVsHierarchy pprojectHierarchy;
             _sbm.get_StartupProject(out pprojectHierarchy);
             // With no startup project, or one that is not aggregatable, the list stays empty.
-            IVsAggregatableProject project2 = pprojectHierarchy as IVsAggregatableProject;
+            IVsAggregatableProject aggregatableProject = pprojectHierarchy as IVsAggregatableProject;
             string pbstrProjectTypeGuids = string.Empty;
-            if(project2 != null) {
-                project2.GetAggregateProjectTypeGuids(out pbstrProjectTypeGuids);
+            if(aggregatableProject != null) {
+                aggregatableProject.GetAggregateProjectTypeGuids(out pbstrProjectTypeGuids);
             }
             // The startup project counts as a phone app only if its aggregate type GUID list
             // contains one of the two phone project type GUIDs.

@@ -509,10 +509,10 @@ namespace WindowsPhoneToolbox.Controls {
 			docEdit.Close(vsSaveChanges.vsSaveChangesPrompt);
 
 			// Load document xml
-			var streamReader = new MemoryStream(Encoding.UTF8.GetBytes(_xmlManifestOrig));
+			var manifestStream = new MemoryStream(Encoding.UTF8.GetBytes(_xmlManifestOrig));
 			// With XmlResolver set to null, no external DTD or entity is fetched while parsing.
-			var document = new XPathDocument(new XmlTextReader(streamReader) { XmlResolver = null });
-			streamReader.Close();
+			var document = new XPathDocument(new XmlTextReader(manifestStream) { XmlResolver = null });
+			manifestStream.Close();
 			XPathNavigator navigator = document.CreateNavigator();
 			XPathNavigator node = navigator.SelectSingleNode("//App");
 			if (node == null) { throw new Exception(WindowsPhoneToolbox.Resources.ErrNodeAppNotFound); }
@@ -890,128 +890,128 @@ namespace WindowsPhoneToolbox.Controls {
 				edit.RemoveAll();
 				if (ChkGamerSrv.IsChecked.HasValue) {
 					if (ChkGamerSrv.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapGamerservices;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapGamerservices;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkIdentDevive.IsChecked.HasValue) {
 					if (ChkIdentDevive.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapIdentityDevice;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapIdentityDevice;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkIdentUser.IsChecked.HasValue) {
 					if (ChkIdentUser.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapIdentityUser;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapIdentityUser;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkLocation.IsChecked.HasValue) {
 					if (ChkLocation.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapLocation;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapLocation;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkMediaLib.IsChecked.HasValue) {
 					if (ChkMediaLib.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapMedialib;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapMedialib;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkMicrophone.IsChecked.HasValue) {
 					if (ChkMicrophone.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapMicrophone;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapMicrophone;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkNetworking.IsChecked.HasValue) {
 					if (ChkNetworking.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapNetworking;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapNetworking;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkPhoneDialer.IsChecked.HasValue) {
 					if (ChkPhoneDialer.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapPhonedialer;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapPhonedialer;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkPushNotif.IsChecked.HasValue) {
 					if (ChkPushNotif.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapPushNotification;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapPushNotification;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkSensor.IsChecked.HasValue) {
 					if (ChkSensor.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapSensors;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapSensors;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkWebBrowser.IsChecked.HasValue) {
 					if (ChkWebBrowser.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapWebbrowsercomponent;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapWebbrowsercomponent;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkCamera.IsChecked.HasValue) {
 					if (ChkCamera.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapIsvCamera;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapIsvCamera;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkContacts.IsChecked.HasValue) {
 					if (ChkContacts.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapContacts;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapContacts;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 				if (ChkAppointments.IsChecked.HasValue) {
 					if (ChkAppointments.IsChecked.Value) {
-						XmlNode graven = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
-						XmlAttribute graatt = xmlDoc.CreateAttribute("Name");
-						graatt.Value = Util.Constants.IdCapAppointments;
-						graven.Attributes.Append(graatt);
-						edit.AppendChild(graven);
+						XmlNode capability = xmlDoc.CreateNode(XmlNodeType.Element, "Capability", string.Empty);
+						XmlAttribute capabilityName = xmlDoc.CreateAttribute("Name");
+						capabilityName.Value = Util.Constants.IdCapAppointments;
+						capability.Attributes.Append(capabilityName);
+						edit.AppendChild(capability);
 					}
 				}
 

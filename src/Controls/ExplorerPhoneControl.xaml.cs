@@ -138,11 +138,11 @@ namespace WindowsPhoneToolbox.Controls
         {
             TreeViewWithIcons item = ((TreeViewCheckClickEvent)e).TreeItem;
             SetIsChecked(item, true, true);
-            var item1 = (TreeViewWithIcons)TreeView.Items[0];
-            if (item1.Checked == null)
+            var root = (TreeViewWithIcons)TreeView.Items[0];
+            if (root.Checked == null)
                 StackSeleted.Visibility = Visibility.Visible;
             else
-                StackSeleted.Visibility = item1.Checked.Value ? Visibility.Visible : Visibility.Collapsed;
+                StackSeleted.Visibility = root.Checked.Value ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -237,12 +237,12 @@ namespace WindowsPhoneToolbox.Controls
             };
             if (item.Files != null)
             {
-                foreach (IsoFilesView isof1 in item.Files)
+                foreach (IsoFilesView isof in item.Files)
                 {
-                    if (isof1.IsDiretory)
-                        AddDirectory(subRoot, isof1);
+                    if (isof.IsDiretory)
+                        AddDirectory(subRoot, isof);
                     else
-                        AddFile(subRoot, isof1);
+                        AddFile(subRoot, isof);
                 }
             }
             root.Items.Add(subRoot);
@@ -258,19 +258,19 @@ namespace WindowsPhoneToolbox.Controls
         /// </summary>
         static void RootOnCollapsed(object sender, RoutedEventArgs e)
         {
-            var item1 = (TreeViewWithIcons)sender;
-            if (item1.Items.Count > 0)
-                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
+            var item = (TreeViewWithIcons)sender;
+            if (item.Items.Count > 0)
+                item.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
             e.Handled = true;
         }
 
         static void RootOnExpanded(object sender, RoutedEventArgs e)
         {
-            var item1 = (TreeViewWithIcons)sender;
-            if (item1.Items.Count > 0)
-                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderOpen, UriKind.RelativeOrAbsolute));
+            var item = (TreeViewWithIcons)sender;
+            if (item.Items.Count > 0)
+                item.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderOpen, UriKind.RelativeOrAbsolute));
             else
-                item1.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
+                item.Icon = new BitmapImage(new Uri(Constants.RootResource + Constants.FolderClose, UriKind.RelativeOrAbsolute));
             e.Handled = true;
         }
 
@@ -536,8 +536,8 @@ namespace WindowsPhoneToolbox.Controls
                 };
             mi1.Click += DirMenuClick;
             contextMenu.Items.Add(mi1);
-            var count2 = CountFiles(isofile, false);
-            if (isofile.IsRoot && count2 > 0)
+            var directCount = CountFiles(isofile, false);
+            if (isofile.IsRoot && directCount > 0)
             {
                 mi1 = new MenuItem
                 {
@@ -548,7 +548,7 @@ namespace WindowsPhoneToolbox.Controls
                 mi1.Click += DirMenuClick;
                 contextMenu.Items.Add(mi1);
             }
-            else if (count2 > 0)
+            else if (directCount > 0)
             {
                 mi1 = new MenuItem
                 {
@@ -594,9 +594,9 @@ namespace WindowsPhoneToolbox.Controls
         static string GetIcon(IsoFilesView item)
         {
             if (item.IsDiretory) return Constants.FolderClose;
-            var pI = item.Name.LastIndexOf(".", StringComparison.Ordinal);
+            var dotIndex = item.Name.LastIndexOf(".", StringComparison.Ordinal);
             var ext = String.Empty;
-            if (pI > 0) ext = item.Name.Substring(pI + 1);
+            if (dotIndex > 0) ext = item.Name.Substring(dotIndex + 1);
             switch (ext.ToUpper())
             {
                 case "SDF":

@@ -910,14 +910,14 @@ namespace WindowsPhoneToolbox.Controls
             Cursor = Cursors.Wait;
 
             ExplorerPhoneEvent arg = (ExplorerPhoneEvent)args[0];
-            bool chklaunchAppCop = (bool)args[1];
+            bool chklaunchAppDel = (bool)args[1];
             string error = string.Empty;
             int errorcount = 0;
            
 
             try
             {
-                if (chklaunchAppCop)
+                if (chklaunchAppDel)
                 {
                     RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid));
                     app.TerminateRunningInstances();
@@ -980,12 +980,12 @@ namespace WindowsPhoneToolbox.Controls
             Cursor = Cursors.Wait;
 
             ExplorerPhoneEvent arg = (ExplorerPhoneEvent)args[0];
-            bool chklaunchAppCop = (bool)args[1];
+            bool chklaunchAppDel = (bool)args[1];
             int errorcount = 0;
 
             try
             {
-                if (chklaunchAppCop)
+                if (chklaunchAppDel)
                 {
                     RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid));
                     app.TerminateRunningInstances();
@@ -1135,11 +1135,11 @@ namespace WindowsPhoneToolbox.Controls
             Cursor = Cursors.Wait;
 
             ExplorerPhoneEvent arg = (ExplorerPhoneEvent)args[0];
-            string arrFiles = (string)args[1];
+            string newfolder = (string)args[1];
 
             try
             {
-                string error = WPhoneDevice.CreateIsoDir(arg.Guid, arg.IsoFileInfo, arrFiles);
+                string error = WPhoneDevice.CreateIsoDir(arg.Guid, arg.IsoFileInfo, newfolder);
                 PanelExplorer.TreeView.IsEnabled = true;
                 PanelExplorer.Application = null;
                 PanelExplorer.Application = arg.Guid;
@@ -1151,14 +1151,14 @@ namespace WindowsPhoneToolbox.Controls
                     MessageBox.Show(error, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
-            catch (Exception eof)
+            catch (Exception err)
             {
                 PanelExplorer.TreeView.IsEnabled = true;
                 PanelExplorer.Application = null;
                 PanelExplorer.Application = arg.Guid;
                 CelPhoneMsg.Text = CelPhoneMsg.Tag.ToString();
                 Cursor = cur;
-                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCreateFolder + eof.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(WindowsPhoneToolbox.Resources.ErrCreateFolder + err.Message, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
             Cursor = cur;
@@ -1229,11 +1229,11 @@ namespace WindowsPhoneToolbox.Controls
             Cursor = Cursors.Wait;
 
             ExplorerPhoneEvent arg = (ExplorerPhoneEvent)args[0];
-            bool chklaunchAppCop = (bool)args[1];
+            bool chklaunchAppDel = (bool)args[1];
 
             try
             {
-                if (chklaunchAppCop)
+                if (chklaunchAppDel)
                 {
                     RemoteApplication app = WPhoneDevice.CurrentDevice.GetApplication(new Guid(arg.Guid));
                     app.TerminateRunningInstances();
@@ -1454,13 +1454,13 @@ namespace WindowsPhoneToolbox.Controls
                                   return;
                               }
 
-                              bool chklaunchAppCop = false;
+                              bool chklaunchAppDel = false;
 
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                 if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                 {
                                     var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                                    if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
+                                    if (resul == MessageBoxResult.Yes) chklaunchAppDel = true;
 
                                     if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                     {
@@ -1474,7 +1474,7 @@ namespace WindowsPhoneToolbox.Controls
                               CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFilesFolder;
                               // DeleteSeletcFiles reads index 0 as the event and index 1 as the
                               // terminate flag.
-                              var args = new List<object> { exp, chklaunchAppCop };
+                              var args = new List<object> { exp, chklaunchAppDel };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(DeleteSeletcFiles), (args.ToArray()));
                           }
 
@@ -1491,13 +1491,13 @@ namespace WindowsPhoneToolbox.Controls
                                   return;
                               }
 
-                              bool chklaunchAppCop = false;
+                              bool chklaunchAppDel = false;
 
                               if (PanelExplorer.ChkAppRun.IsChecked != null)
                                   if (PanelExplorer.ChkAppRun.IsChecked.Value)
                                   {
                                       var resul = MessageBox.Show(WindowsPhoneToolbox.Resources.CloseInstance, WindowsPhoneToolbox.Resources.TitleWindows, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                                      if (resul == MessageBoxResult.Yes) chklaunchAppCop = true;
+                                      if (resul == MessageBoxResult.Yes) chklaunchAppDel = true;
 
                                       if ((WPhoneDevice.CurrentDevice == null) || ((WPhoneDevice.CurrentDevice != null) && (!(WPhoneDevice.CurrentDevice.IsConnected()))))
                                       {
@@ -1509,7 +1509,7 @@ namespace WindowsPhoneToolbox.Controls
                               PanelExplorer.TreeView.IsEnabled = false;
                               CelPhoneMsg.Tag = CelPhoneMsg.Text;
                               CelPhoneMsg.Text = WindowsPhoneToolbox.Resources.WaitDelFilesFolder;
-                              var args = new List<object> { exp, chklaunchAppCop };
+                              var args = new List<object> { exp, chklaunchAppDel };
                               Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExplorerCommandHandle(DeleteAllFiles), (args.ToArray()));
                           }
 

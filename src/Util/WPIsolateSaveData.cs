@@ -121,16 +121,16 @@ namespace WindowsPhoneToolbox.Util
         {
             // A folder under the user's local application data. It is created on demand, so Load
             // and Save can assume it exists.
-            var fileName = Path.Combine(
+            var folder = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "WindowsPhoneCommands");
 
-            if (!Directory.Exists(fileName))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(fileName);
+                Directory.CreateDirectory(folder);
             }
 
-            return fileName;
+            return folder;
         }
 
         #endregion

@@ -144,13 +144,13 @@ namespace WindowsPhoneToolbox.Util
         {
             var manager = new DatastoreManager(CultureInfo.CurrentCulture.LCID);
             // First throws InvalidOperationException when no platform carries this exact name.
-            var p = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
-            var dd = p.GetDevice(p.GetDefaultDeviceId());
+            var platform = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
+            var defaultDevice = platform.GetDevice(platform.GetDefaultDeviceId());
 
             // The default device is taken out of the list and put back at the front, so index 0 is
             // always the default and it appears once.
-            var devices = p.GetDevices().Where(d => d.Id != dd.Id).ToList();
-            devices.Insert(0, dd);
+            var devices = platform.GetDevices().Where(d => d.Id != defaultDevice.Id).ToList();
+            devices.Insert(0, defaultDevice);
 
             return devices;
         }
@@ -161,8 +161,8 @@ namespace WindowsPhoneToolbox.Util
         public static Device DefaultDevice()
         {
             var manager = new DatastoreManager(CultureInfo.CurrentCulture.LCID);
-            var p = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
-            return p.GetDevice(p.GetDefaultDeviceId());
+            var platform = manager.GetPlatforms().First(p0 => p0.Name == Constants.WPlataform7);
+            return platform.GetDevice(platform.GetDefaultDeviceId());
         }
 
         /// <summary>
@@ -397,24 +397,24 @@ namespace WindowsPhoneToolbox.Util
                     if (file.IsDirectory())
                     {
                         //vai recursivo
-                        var Name = file.Name.Replace(rootFolder, "").Replace(path, "").Replace(@"\", "");
+                        var name = file.Name.Replace(rootFolder, "").Replace(path, "").Replace(@"\", "");
 
-                        var IsDiretorySystem = false;
+                        var isDiretorySystem = false;
                         // These folders under Shared are flagged as system ones so the UI can
                         // treat them apart.
                         switch (file.Name.Replace(rootFolder, ""))
                         {
                             case @"\\Shared":
-                                IsDiretorySystem = true;
+                                isDiretorySystem = true;
                                 break;
                             case @"\\Shared\Transfers":
-                                IsDiretorySystem = true;
+                                isDiretorySystem = true;
                                 break;
                             case @"\\Shared\ShellContent":
-                                IsDiretorySystem = true;
+                                isDiretorySystem = true;
                                 break;
                             case @"\\Shared\Media":
-                                IsDiretorySystem = true;
+                                isDiretorySystem = true;
                                 break;
 
                             default:
@@ -428,10 +428,10 @@ namespace WindowsPhoneToolbox.Util
                                 DateCreated = file.CreationTime,
                                 DateWrite = file.LastWriteTime,
                                 IsDiretory = true,
-                                IsSystem = IsDiretorySystem,
+                                IsSystem = isDiretorySystem,
                                 FullName = file.Name,
                                 Icon = string.Empty,
-                                Name = Name
+                                Name = name
                             };
                         // Recurses with the store-relative path of this folder; depth follows the
                         // folder tree on the device.
@@ -440,7 +440,7 @@ namespace WindowsPhoneToolbox.Util
                     }
                     else
                     {
-                        var Name = file.Name.Replace(rootFolder, "").Replace(path, "").Replace(@"\", "");
+                        var name = file.Name.Replace(rootFolder, "").Replace(path, "").Replace(@"\", "");
                         var fsv = new IsoFilesView
                             {
                                 Files = null,
@@ -451,7 +451,7 @@ namespace WindowsPhoneToolbox.Util
                                 IsDiretory = false,
                                 FullName = file.Name,
                                 Icon = string.Empty,
-                                Name = Name
+                                Name = name
                             };
                         listFilesViews.Add(fsv);
                     }
@@ -499,7 +499,7 @@ namespace WindowsPhoneToolbox.Util
             }
             // The local read-only flag is cleared for the transfer and then restored, also when
             // SendFile throws.
-            var readonly0 = dinfofile.IsReadOnly;
+            var wasReadOnly = dinfofile.IsReadOnly;
             dinfofile.IsReadOnly = false;
             try
             {
@@ -507,7 +507,7 @@ namespace WindowsPhoneToolbox.Util
             }
             finally
             {
-                dinfofile.IsReadOnly = readonly0;
+                dinfofile.IsReadOnly = wasReadOnly;
             }
             return string.Empty;
         }
@@ -565,9 +565,9 @@ namespace WindowsPhoneToolbox.Util
             // the old one; a failure part way can leave both or neither on the device.
             var temppath = Path.GetTempPath() + "\\" + newfile;
             // Only the last segment of the path, the file's name, is replaced.
-            var csbtarget = target.Substring(0, target.LastIndexOf('\\') + 1) + newfile;
+            var renamedTarget = target.Substring(0, target.LastIndexOf('\\') + 1) + newfile;
             isofile.ReceiveFile(target, temppath, true);
-            isofile.SendFile(temppath, csbtarget, true);
+            isofile.SendFile(temppath, renamedTarget, true);
             isofile.DeleteFile(target);
             if (File.Exists(temppath))
                 File.Delete(temppath);
@@ -715,7 +715,7 @@ namespace WindowsPhoneToolbox.Util
 
         }
 
-        private static string[] ExecuteCopyIsoDir(string guidapp, IEnumerable<IsoFilesView> files, DirectoryInfo destotoptarget, bool OnlySelected, ref int qtddir, ref int qtdfiles)
+        private static string[] ExecuteCopyIsoDir(string guidapp, IEnumerable<IsoFilesView> files, DirectoryInfo desktopTarget, bool OnlySelected, ref int qtddir, ref int qtdfiles)
         {
             // Null Files means an empty or unreadable folder, so there is nothing to copy.
             if (files == null)
@@ -736,14 +736,14 @@ namespace WindowsPhoneToolbox.Util
                     {
                         if (item.Seleted)
                         {
-                            var diritem = destotoptarget.CreateSubdirectory(item.Name);
+                            var diritem = desktopTarget.CreateSubdirectory(item.Name);
                             qtddir += 1;
                             listReturn.AddRange(ExecuteCopyIsoDir(guidapp, item.Files, diritem, OnlySelected, ref qtddir, ref qtdfiles));
                         }
                     }
                     else
                     {
-                        var diritem = destotoptarget.CreateSubdirectory(item.Name);
+                        var diritem = desktopTarget.CreateSubdirectory(item.Name);
                         qtddir += 1;
                         listReturn.AddRange(ExecuteCopyIsoDir(guidapp, item.Files, diritem, OnlySelected, ref qtddir, ref qtdfiles));
                     }
@@ -755,7 +755,7 @@ namespace WindowsPhoneToolbox.Util
                     try
                     {
                         var srcfile = item.FullName.Replace(rootFolder, "");
-                        var destfile = Path.Combine(destotoptarget.FullName, item.Name);
+                        var destfile = Path.Combine(desktopTarget.FullName, item.Name);
                         if (OnlySelected)
                         {
                             if (item.Seleted)
