@@ -152,7 +152,7 @@ namespace WindowsPhoneToolbox.Controls {
             this._timer.Tick += this.TimerTick;
         }
 
-        #region Public Properties
+        #region General Method
 
         /// <summary>
         /// The target device.
@@ -347,9 +347,9 @@ namespace WindowsPhoneToolbox.Controls {
             CboDevices.IsEnabled = false;
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(this.TryDisconnectCallBack));
         }
-        #endregion Public Properties
+        #endregion General Method
 
-        #region General Method
+        #region Public Properties
 
         /// <summary>
         /// Gets or sets the seletect device.
